@@ -10,8 +10,8 @@ using System.Threading;
 using ToolsLibrary.util;
 using ToolsLibrary.IO;
 using PluginInterface;
-using TradeInterface.Gnnt.DataVO;
-using HttpTrade.Gnnt.MEBS.Lib;
+using TradeInterface.Zenvovel.DataVO;
+using HttpTrade.Zenvovel.MEBS.Lib;
 
 namespace ReportPlugin
 {
@@ -550,7 +550,7 @@ namespace ReportPlugin
                 {
                     if (myLoginedForm == null || myLoginedForm.IsDisposed)
                     {
-                        myLoginedForm = new BrowseForm(new Uri(strHttp + myIpAddress + ":" + myPort + PreLoginUrl));
+                        myLoginedForm = new BrowseForm(new Uri(strHttp + myIpAddress + ":" + myPort + LoginedUrl));
                     }
                     return myLoginedForm;
                 }
