@@ -104,10 +104,13 @@ namespace PluginTests
         }
 
         [Theory, InlineData("DelayPlugin.dll"), InlineData("ReportPlugin.dll")]
-        public void Initialize_WithoutXmlDoc_DisablesPlugin(string dll)
+        public void Initialize_WithoutConfig_DisablesPlugin(string dll)
         {
             IPlugin plugin = host.Load(Path.Combine(BaseDir, dll));
-            ConfigOf(plugin).XmlDoc = null;
+            host.HtConfigInfo.Remove(plugin.Name);
+            plugin.Initialize();
+            Assert.False(plugin.IsEnable);
+            host.HtConfigInfo[plugin.Name] = new PluginConfigInfo();
             plugin.Initialize();
             Assert.False(plugin.IsEnable);
         }
@@ -195,9 +198,13 @@ namespace PluginTests
         {
             int closed = FreePort();
             string info = string.Empty;
-            IPlugin plugin = Load(dll, "-1", FreePort(), closed);
-            Assert.Equal(Page(plugin, "PreLoginUrl", closed), plugin.GetForm(false, ref info).Text);
+            IPlugin plugin = Load(dll, "-1", port, closed);
+            ConfigOf(plugin).XmlDoc.SelectSingleNode("ConfigInfo/AllNetcomServer/Server/IPAddress").InnerText = "no.such.host.invalid";
+            Form form = plugin.GetForm(false, ref info);
+            Assert.Equal(Page(plugin, "PreLoginUrl", closed), form.Text);
             Assert.Equal("0", new Configuration().getSection("Systems")["CurServer"]);
+            form.Dispose();
+            Assert.False(plugin.GetForm(false, ref info).IsDisposed);
 
             plugin = Load(dll, "-1", port, closed);
             Assert.Equal(Page(plugin, "PreLoginUrl", port), plugin.GetForm(false, ref info).Text);

@@ -193,7 +193,8 @@ namespace DelayPlugin
             if (myHost != null && myHost.HtConfigInfo != null)
             {
                 PluginConfigInfo pci = (PluginConfigInfo)myHost.HtConfigInfo[myName];
-                xdoc = pci.XmlDoc;
+                if (pci != null)
+                    xdoc = pci.XmlDoc;
             }
 
             if (xdoc == null)
@@ -555,7 +556,7 @@ namespace DelayPlugin
                         }
                         // No server on this network answered, so ConnServer retries on the other
                         // network.
-                        if (myPreLoginForm == null)
+                        if (myPreLoginForm == null || myPreLoginForm.IsDisposed)
                         {
                             if (ConnServer())
                             {
@@ -647,17 +648,17 @@ namespace DelayPlugin
         /// </summary>
         private bool IsConnection()
         {
-            textConn = true;
-            IPAddress[] ipAddresses = Dns.GetHostAddresses(this.myIpAddress);
-            IPAddress add = ipAddresses[0];
-
-            hostEP = new IPEndPoint(add, myPort);
-            socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
+                IPAddress[] ipAddresses = Dns.GetHostAddresses(this.myIpAddress);
+                IPAddress add = ipAddresses[0];
+
+                hostEP = new IPEndPoint(add, myPort);
+                socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                textConn = true;
                 timer = new Thread(TimerOut);
                 thread = new Thread(TextConnServer);
-                thread.Start();
+                thread.Start(socket);
 
                 timer.Start();
                 // This waits in a busy loop until the timer thread has slept the full timeout,
@@ -676,6 +677,7 @@ namespace DelayPlugin
                 else
                 {
                     textConn = false;
+                    socket.Close();
                 }
             }
             catch (Exception e)
@@ -687,20 +689,23 @@ namespace DelayPlugin
         }
 
         /// <summary>
-        /// Runs on its own thread. Any failure to connect clears textConn, which IsConnection reads
-        /// after the timer ends.
+        /// Runs on its own thread with the socket of its attempt. A failure to connect clears
+        /// textConn, which IsConnection reads after the timer ends, only while that socket is still
+        /// the current attempt's.
         /// </summary>
-        private void TextConnServer()
+        private void TextConnServer(object probe)
         {
+            Socket probeSocket = (Socket)probe;
             try
             {
-                socket.Connect(hostEP);
-                socket.Close();
+                probeSocket.Connect(hostEP);
+                probeSocket.Close();
             }
             catch (Exception e)
             {
                 WriteLog.WriteMsg(e.Message);
-                textConn = false;
+                if (probeSocket == socket)
+                    textConn = false;
             }
 
         }
@@ -723,11 +728,6 @@ namespace DelayPlugin
         /// </summary>
         public void Dispose()//插件卸载时，会先调用此方法
         {
-            if (tradeLibrary != null)
-            {
-                tradeLibrary.Dispose();
-            }
-
             if (myPreLoginForm != null && !myPreLoginForm.IsDisposed)
             {
                 myPreLoginForm.Close();
@@ -746,6 +746,11 @@ namespace DelayPlugin
                 {
                     WriteLog.WriteMsg(myText + "注销用户时发生错误，错误信息：" + info);
                 }
+            }
+
+            if (tradeLibrary != null)
+            {
+                tradeLibrary.Dispose();
             }
         }
 

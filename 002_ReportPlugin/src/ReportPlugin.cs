@@ -166,7 +166,7 @@ namespace ReportPlugin
             {
                 // The configuration entry is looked up by the plugin name "Report".
                 PluginConfigInfo myPluginConfigInfo = (PluginConfigInfo)myHost.HtConfigInfo[myName];
-                myXmlDocument = myPluginConfigInfo.XmlDoc;
+                if (myPluginConfigInfo != null) myXmlDocument = myPluginConfigInfo.XmlDoc;
             }
             // Without configuration the plugin disables itself and loads no server.
             if (myXmlDocument == null)
@@ -520,7 +520,7 @@ namespace ReportPlugin
                         }
                         // No server of the current carrier answered, so the plugin switches to the
                         // other carrier.
-                        if (myPreLoginForm == null)
+                        if (myPreLoginForm == null || myPreLoginForm.IsDisposed)
                         {
                             if (ConnServer())
                             {
@@ -608,25 +608,25 @@ namespace ReportPlugin
         /// <returns>对server的连接结果</returns>
         private bool IsConnection()
         {
-            // textConn is shared with the test thread. It must be reset before each attempt
-            // because TextConnServer only ever sets it to false.
-            textConn = true;
-            //获取主机IP地址
-            IPAddress[] addresses = Dns.GetHostAddresses(myIpAddress);
-            // Only the first resolved address is tried.
-            IPAddress myIp = addresses[0];
-            //创建远程主机及端口对象
-            hostEP = new IPEndPoint(myIp, myPort);
-            //创建套接字对象
-            socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
+                //获取主机IP地址
+                IPAddress[] addresses = Dns.GetHostAddresses(myIpAddress);
+                // Only the first resolved address is tried.
+                IPAddress myIp = addresses[0];
+                //创建远程主机及端口对象
+                hostEP = new IPEndPoint(myIp, myPort);
+                //创建套接字对象
+                socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                // textConn is shared with the test thread. It must be reset before each attempt
+                // because TextConnServer only ever sets it to false.
+                textConn = true;
                 //创建超时计时线程
                 timer = new Thread(new ThreadStart(TimerOut));
                 //创建测试连接线程
-                thread = new Thread(new ThreadStart(TextConnServer));
+                thread = new Thread(new ParameterizedThreadStart(TextConnServer));
                 //启动测试连接线程
-                thread.Start();
+                thread.Start(socket);
                 //启动超时计时线程
                 timer.Start();
 
@@ -648,6 +648,7 @@ namespace ReportPlugin
                         else
                         {
                             textConn = false; //访问失败
+                            socket.Close();
                             break;
 
                         }
@@ -664,20 +665,21 @@ namespace ReportPlugin
         /// <summary>
         /// 测试连接
         /// </summary>
-        private void TextConnServer()
+        private void TextConnServer(object probe)
         {
+            Socket probeSocket = (Socket)probe;
             try
             {
-                socket.Connect(hostEP);
+                probeSocket.Connect(hostEP);
                 //连接成功，注销连接
-                socket.Close();
+                probeSocket.Close();
             }
             catch (Exception ex)
             {
                 WriteLog.WriteMsg(ex.Message);//错误信息
                 // This flag is read by IsConnection after the timer stops. It is the only way the
-                // thread reports failure.
-                textConn = false;//连接失败，返回
+                // thread reports failure, and only while its socket is still the current attempt's.
+                if (probeSocket == socket) textConn = false;//连接失败，返回
             }
         }
         /// <summary>
@@ -702,10 +704,6 @@ namespace ReportPlugin
         /// </summary>
         public void Dispose()
         {
-            if (tradeLibrary != null)
-            {
-                tradeLibrary.Dispose();
-            }
             if (myPreLoginForm != null && !myPreLoginForm.IsDisposed)
             {
                 myPreLoginForm.Close();
@@ -721,6 +719,10 @@ namespace ReportPlugin
                 string info=string.Empty;
                 bool isSuccess = Logoff(ref info);
                 if (!isSuccess) WriteLog.WriteMsg(myText + "注销用户时发生错误，错误信息：" + info);
+            }
+            if (tradeLibrary != null)
+            {
+                tradeLibrary.Dispose();
             }
         }
     }
