@@ -44,7 +44,7 @@ namespace DelayPlugin
         private string strCurNetcomServer = string.Empty;
         private string strCommunicationUrl = string.Empty;
         private int timeout;
-        private int ServetType = -1;
+        private int ServerType = -1;
 
         private IPluginHost myHost;
         private XmlNode xnAllServer = null;
@@ -263,18 +263,18 @@ namespace DelayPlugin
             // network.
             if (!this.isconn)
             {
-                ServetType = Tools.StrToInt(((string)ht_Systems["CurServer"]));
+                ServerType = Tools.StrToInt(((string)ht_Systems["CurServer"]));
             }
             else
             {
-                ServetType = connServer;
+                ServerType = connServer;
             }
 
             int CurServer = -1;//当前服务器的序号
             // Type 0 selects the telecom list and any other value selects the netcom list.
             // connServer is set to the opposite type so that a retry through ConnServer switches
             // networks.
-            if (ServetType == 0)
+            if (ServerType == 0)
             {
                 connServer = 1;
                 CurServer = Tools.StrToInt(strCurTelecomServer);
@@ -563,7 +563,7 @@ namespace DelayPlugin
 
                                 // The network that answered is saved to the Systems CurServer
                                 // setting, so it is used on the next start.
-                                config.updateValue("Systems", "CurServer", ServetType.ToString());
+                                config.updateValue("Systems", "CurServer", ServerType.ToString());
                                 myPreLoginForm = new BrowseForm(new Uri(strHttp + this.myIpAddress + ":" + myPort + PreLoginUrl));
                             }
                             else

@@ -79,7 +79,7 @@ namespace ReportPlugin
         private string strCommunicationUrl = string.Empty;
 
         XmlNode xnAllServer = null;
-        int ServetType = -1;//服务器类型 0电信1网通
+        int ServerType = -1;//服务器类型 0电信1网通
         int RandNum = -1;//随机访问系统随机数
 
         List<int> NumList = new List<int>();
@@ -217,17 +217,17 @@ namespace ReportPlugin
             // carrier stored in connServer by the previous run.
             if (!isconn)
             {
-                ServetType = Tools.StrToInt((string)sysInfo["CurServer"]); //0电信1网通
+                ServerType = Tools.StrToInt((string)sysInfo["CurServer"]); //0电信1网通
             }
             else
             {
-                ServetType = connServer;
+                ServerType = connServer;
             }
             int curServer = -1;
             // connServer is set to the opposite carrier (0 telecom, 1 netcom). When ConnServer
             // sets isconn and calls Initialize again, this switches to the other carrier. Any
             // value other than 0 is treated as netcom.
-            if (ServetType == 0)
+            if (ServerType == 0)
             {
                 connServer = 1;
                 curServer = Tools.StrToInt(strCurTelecomServer); //电信
@@ -524,9 +524,9 @@ namespace ReportPlugin
                         {
                             if (ConnServer())
                             {
-                                // After ConnServer, ServetType holds the carrier that just
+                                // After ConnServer, ServerType holds the carrier that just
                                 // answered, so it is stored as the preferred one.
-                                config.updateValue("Systems", "CurServer", ServetType.ToString());//重设当前首选服务器
+                                config.updateValue("Systems", "CurServer", ServerType.ToString());//重设当前首选服务器
                                 myPreLoginForm = new BrowseForm(new Uri(strHttp + myIpAddress + ":" + myPort + PreLoginUrl));
                             }
                             else
