@@ -640,7 +640,7 @@ namespace DelayPlugin
         private IPEndPoint hostEP;
         Thread timer;
         Thread thread;
-        private bool textConn = true;
+        private bool testConn = true;
 
         /// <summary>
         /// Tests a TCP connect to the current address with a time limit of timeout milliseconds.
@@ -655,9 +655,9 @@ namespace DelayPlugin
 
                 hostEP = new IPEndPoint(add, myPort);
                 socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                textConn = true;
+                testConn = true;
                 timer = new Thread(TimerOut);
-                thread = new Thread(TextConnServer);
+                thread = new Thread(TestConnServer);
                 thread.Start(socket);
 
                 timer.Start();
@@ -670,30 +670,30 @@ namespace DelayPlugin
                 // The result is true only if the connect thread has already stopped when the time
                 // is up and it did not report a failure. A connect that is still pending counts as
                 // unreachable.
-                if (thread.ThreadState == ThreadState.Stopped && textConn)
+                if (thread.ThreadState == ThreadState.Stopped && testConn)
                 {
-                    textConn = true;
+                    testConn = true;
                 }
                 else
                 {
-                    textConn = false;
+                    testConn = false;
                     socket.Close();
                 }
             }
             catch (Exception e)
             {
                 WriteLog.WriteMsg(e.Message);
-                textConn = false;
+                testConn = false;
             }
-            return textConn;
+            return testConn;
         }
 
         /// <summary>
         /// Runs on its own thread with the socket of its attempt. A failure to connect clears
-        /// textConn, which IsConnection reads after the timer ends, only while that socket is still
+        /// testConn, which IsConnection reads after the timer ends, only while that socket is still
         /// the current attempt's.
         /// </summary>
-        private void TextConnServer(object probe)
+        private void TestConnServer(object probe)
         {
             Socket probeSocket = (Socket)probe;
             try
@@ -705,7 +705,7 @@ namespace DelayPlugin
             {
                 WriteLog.WriteMsg(e.Message);
                 if (probeSocket == socket)
-                    textConn = false;
+                    testConn = false;
             }
 
         }

@@ -115,7 +115,7 @@ namespace ReportPlugin
         bool isLogin = false;
 
         Configuration config = new Configuration();
-        bool textConn = true;
+        bool testConn = true;
 
         /// <summary>
         /// 连接对象
@@ -618,13 +618,13 @@ namespace ReportPlugin
                 hostEP = new IPEndPoint(myIp, myPort);
                 //创建套接字对象
                 socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-                // textConn is shared with the test thread. It must be reset before each attempt
-                // because TextConnServer only ever sets it to false.
-                textConn = true;
+                // testConn is shared with the test thread. It must be reset before each attempt
+                // because TestConnServer only ever sets it to false.
+                testConn = true;
                 //创建超时计时线程
                 timer = new Thread(new ThreadStart(TimerOut));
                 //创建测试连接线程
-                thread = new Thread(new ParameterizedThreadStart(TextConnServer));
+                thread = new Thread(new ParameterizedThreadStart(TestConnServer));
                 //启动测试连接线程
                 thread.Start(socket);
                 //启动超时计时线程
@@ -638,16 +638,16 @@ namespace ReportPlugin
                     if (timer.ThreadState == ThreadState.Stopped)
                     {
                         // Success needs both the connect thread to have finished and no failure
-                        // recorded by TextConnServer. A connect still pending when the timeout
+                        // recorded by TestConnServer. A connect still pending when the timeout
                         // ends counts as failure.
-                        if (thread.ThreadState == ThreadState.Stopped && textConn)
+                        if (thread.ThreadState == ThreadState.Stopped && testConn)
                         {
-                            textConn = true;//访问成功
+                            testConn = true;//访问成功
                             break;
                         }
                         else
                         {
-                            textConn = false; //访问失败
+                            testConn = false; //访问失败
                             socket.Close();
                             break;
 
@@ -658,14 +658,14 @@ namespace ReportPlugin
             catch (Exception myEX)
             {
                 WriteLog.WriteMsg(myEX.Message);//错误信息
-                textConn = false;//异常，访问失败
+                testConn = false;//异常，访问失败
             }
-            return textConn;
+            return testConn;
         }
         /// <summary>
         /// 测试连接
         /// </summary>
-        private void TextConnServer(object probe)
+        private void TestConnServer(object probe)
         {
             Socket probeSocket = (Socket)probe;
             try
@@ -679,7 +679,7 @@ namespace ReportPlugin
                 WriteLog.WriteMsg(ex.Message);//错误信息
                 // This flag is read by IsConnection after the timer stops. It is the only way the
                 // thread reports failure, and only while its socket is still the current attempt's.
-                if (probeSocket == socket) textConn = false;//连接失败，返回
+                if (probeSocket == socket) testConn = false;//连接失败，返回
             }
         }
         /// <summary>
