@@ -254,7 +254,7 @@ namespace DelayPlugin
             // that value.
             if (first)
             {
-                this.timeout = Tools.StrToInt(((string)ht_Systems["TimeOut"]));
+                this.timeout = Tools.StrToInt((string)ht_Systems["TimeOut"]);
             }
 
 
@@ -263,7 +263,7 @@ namespace DelayPlugin
             // network.
             if (!this.isconn)
             {
-                ServerType = Tools.StrToInt(((string)ht_Systems["CurServer"]));
+                ServerType = Tools.StrToInt((string)ht_Systems["CurServer"]);
             }
             else
             {
@@ -542,8 +542,7 @@ namespace DelayPlugin
                     {
                         // The random candidates are tried in order. Position 0 was already loaded
                         // by Initialize, so only later positions load a new address.
-                        int position = 0;
-                        for (position = 0; position < NumList.Count; position++)
+                        for (int position = 0; position < NumList.Count; position++)
                         {
                             if (position >= 1)
                                 GetCommunicationUrl(NumList[position]);
@@ -651,9 +650,8 @@ namespace DelayPlugin
             try
             {
                 IPAddress[] ipAddresses = Dns.GetHostAddresses(this.myIpAddress);
-                IPAddress add = ipAddresses[0];
 
-                hostEP = new IPEndPoint(add, myPort);
+                hostEP = new IPEndPoint(ipAddresses[0], myPort);
                 socket = new Socket(hostEP.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 testConn = true;
                 timer = new Thread(TimerOut);

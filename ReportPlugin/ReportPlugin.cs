@@ -199,7 +199,7 @@ namespace ReportPlugin
             {
                 // The number is cast directly to DisplayTypes, and int.Parse throws on text that
                 // is not a number.
-                myDisplayType = (DisplayTypes)(int.Parse(myElement.SelectSingleNode("DisplayTypes").InnerText.Trim()));
+                myDisplayType = (DisplayTypes)int.Parse(myElement.SelectSingleNode("DisplayTypes").InnerText.Trim());
             }
 
             myIsEnable = Tools.StrToBool(strEnable);
